@@ -1,0 +1,11 @@
+using DxAtlas;
+
+namespace ViewProp
+{
+    public class MapLayer
+    {
+        public MapLayer()
+        {
+        }
+    }
+}

@@ -149,6 +149,40 @@ namespace ViewProp
         public Dictionary<int, SpotsLayer> LayerIndex;
         WorkerThread Worker { get; set; }
 
+        public Model(MainWindow main)
+            {
+            Main = main;
+            SpotCollection = new System.Collections.ObjectModel.ObservableCollection<Spot>();
+            SpotLock = new ReaderWriterLockSlim();
+            Props = new Props();
+            SkimmerCount = new Dictionary<string, SkimmerCount>();
+            LayerIndex = new Dictionary<int, SpotsLayer>();
+
+            // Page 0 is the band charts and page 1 the bearing charts, in the order of the
+            // filters in Filter.Filters[0] and Filter.Filters[1].
+            BandChart[][] charts = new BandChart[][]
+                {
+                new BandChart[] { main.BandSpotTotal, main.BandSpot160m, main.BandSpot80m, main.BandSpot40m, main.BandSpot30m,
+                                  main.BandSpot20m, main.BandSpot17m, main.BandSpot15m, main.BandSpot12m, main.BandSpot10m },
+                new BandChart[] { main.AzmTime1, main.AzmTime2, main.AzmTime3, main.AzmTime4, main.AzmTime5,
+                                  main.AzmTime6, main.AzmTime7, main.AzmTime8, main.AzmTime9, main.AzmTime10 }
+                };
+
+            DateTime now = DateTime.UtcNow;
+            ChartArray = new TimeCountSeries[charts.Length][];
+            for (int page = 0; page < charts.Length; page++)
+                {
+                ChartArray[page] = new TimeCountSeries[charts[page].Length];
+                for (int chart = 0; chart < charts[page].Length; chart++)
+                    {
+                    ChartArray[page][chart] = new TimeCountSeries(now, charts[page][chart]);
+                    ChartArray[page][chart].SetChartInfo(Filter.Filters[page][chart]);
+                    }
+                }
+
+            Map.Init(MapMouseMoved);
+            }
+
         void MapMouseMoved(float Latitude, float Longitude)
             {
             Spot closestSpot = null;

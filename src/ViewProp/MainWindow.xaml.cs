@@ -888,14 +888,14 @@ namespace ViewProp
 
         private void ShowSkimmersCheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            RequestInfo info = new RequestInfo( ActionType.UpdateWithSkimmers );
-            ConsumerWorkItemQueue.QueueRequest(info);
+            RequestInfo info = new RequestInfo( ActionType.UpdateWithSkimmers, null );
+            ConsumerWorkItemQueue.QueueRequest(info, 1, 1000);
         }
 
         private void ShowNearSideCheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            RequestInfo info = new RequestInfo(ActionType.Update);
-            ConsumerWorkItemQueue.QueueRequest(info);
+            RequestInfo info = new RequestInfo(ActionType.Update, null);
+            ConsumerWorkItemQueue.QueueRequest(info, 1, 1000);
         }
 
         private void ShowLinesCheckBox_Checked(object sender, RoutedEventArgs e)
@@ -936,8 +936,8 @@ namespace ViewProp
                 }
                 // A redraw is requested for both check and uncheck, whatever the user answers in
                 // the prompt.
-                RequestInfo info = new RequestInfo(ActionType.Update);
-                ConsumerWorkItemQueue.QueueRequest(info);
+                RequestInfo info = new RequestInfo(ActionType.Update, null);
+                ConsumerWorkItemQueue.QueueRequest(info, 1, 1000);
             }
         }
 

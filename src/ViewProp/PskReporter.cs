@@ -5,7 +5,6 @@ using System.Threading;
 using System.Xml;
 using System.Globalization;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Data;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;

@@ -68,7 +68,7 @@ namespace ViewProp
 		/// <summary>
 		/// Initial bearing in degrees from true north, kept in 0 to 360 so that -90 becomes 270.
 		/// </summary>
-		public static double Bearing(double lat1, double lon1, float lat2, float lon2)
+		public static double Bearing(double lat1, double lon1, double lat2, double lon2)
 		{
 			double rLat1 = ToRad(lat1);
 			double rLat2 = ToRad(lat2);

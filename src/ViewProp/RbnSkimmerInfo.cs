@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Telerik.Windows.Data;
+using System.Net;
 using Newtonsoft.Json;
 using Telerik.Windows.Controls;
 using System.Windows;
@@ -34,6 +34,8 @@ namespace ViewProp
         public static volatile bool IsRbnInfoStored = false;
         public static volatile Dictionary<string, RbnSkimmerInfo> RbnInfo;
 
+        public static string BaseUrl = "https://www.reversebeacon.net/cont_includes/status.php?t=skt";
+
         /// <summary>
         /// Returns true only if the skimmer info was updated; any exception is logged on the UI
         /// thread and false is returned.
@@ -44,6 +46,12 @@ namespace ViewProp
 
             try
             {
+                using (WebClient client = new WebClient())
+                {
+                    string json = client.DownloadString(BaseUrl);
+                    RbnInfo = JsonConvert.DeserializeObject<Dictionary<string, RbnSkimmerInfo>>(json);
+                    val = true;
+                }
             }
             catch (Exception e)
             {

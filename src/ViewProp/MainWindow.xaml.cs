@@ -267,6 +267,12 @@ namespace ViewProp
                         Map.Atlas.Map.EndUpdate();
                         break;
 
+                    case nameof(Properties.Settings.Default.ShowAntennas):
+                        Map.Atlas.Map.BeginUpdate();
+                        Antenna.DrawAllFans();
+                        Map.Atlas.Map.EndUpdate();
+                        break;
+
                     case nameof(Properties.Settings.Default.MapHeight):
                         Map.Atlas.Height = ViewProp.Properties.Settings.Default.MapHeight;
                         break;

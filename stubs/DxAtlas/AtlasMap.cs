@@ -8,11 +8,6 @@ namespace DxAtlas
             CustomLayers = new CustomLayerList();
         }
 
-        /// <summary>
-        /// BeginUpdate calls not yet closed by EndUpdate.
-        /// </summary>
-        public int UpdateDepth { get; private set; }
-
         public EnumProjection Projection { get; set; }
         public float Zoom { get; set; }
         public float HomeLatitude { get; set; }
@@ -27,14 +22,13 @@ namespace DxAtlas
         public bool PinsVisible { get; set; }
         public CustomLayerList CustomLayers { get; private set; }
 
+        // The stand-in draws nothing, so there is no redraw to hold back.
         public void BeginUpdate()
         {
-            UpdateDepth++;
         }
 
         public void EndUpdate()
         {
-            UpdateDepth--;
         }
     }
 }

@@ -82,6 +82,7 @@ namespace ViewProp
                                     {
                                     total++;
                                     lineCount++;
+                                    count++;
 
                                     Spot spot = null;
 
@@ -270,9 +271,9 @@ namespace ViewProp
                                         }
 
                                     TimeSpan interval = now - mapTime;
-                                    // Progress and status are pushed to the UI at most about every
-                                    // 2 seconds, so marshalling to the dispatcher does not
-                                    // dominate the read loop.
+                                    // Progress and status are pushed to the UI about every 2
+                                    // seconds or 50 lines, so marshalling to the dispatcher does
+                                    // not dominate the read loop.
                                     if (interval >= mapInterval || count >= 50)
                                         {
                                         double position = FileStream.Position;

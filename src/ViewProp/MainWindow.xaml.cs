@@ -754,7 +754,7 @@ namespace ViewProp
                 LobeNameTextBox.Text = lobe.Name;
                 LobeOffsetTextBox.Text = lobe.BearingOffset.ToString("F1", System.Globalization.CultureInfo.CurrentCulture);
                 LobeWidthTextBox.Text = lobe.Fov.ToString("F1", System.Globalization.CultureInfo.CurrentCulture);
-                LobeShadeComboBox.SelectedValue = lobe.Shade;
+                LobeShadeComboBox.SelectedValue = lobe.Shade.ToString();
             }
         }
 

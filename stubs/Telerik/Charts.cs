@@ -324,12 +324,8 @@ namespace Telerik.Windows.Controls.ChartView
         }
     }
 
-    public class LogarithmicAxis : CartesianAxis
+    public class LinearAxis : CartesianAxis
     {
-        internal override double Position(object value)
-        {
-            return Math.Log10(Plot.Number(value));
-        }
     }
 
     public class PolarAxis

@@ -318,9 +318,9 @@ namespace ViewProp
 
             // this is subtle but also simple.  result is true only if all enabled filters
             // match. but at least one filter must be enabled
-            bool ret = res && (active ? match : true);
-            // With no criterion active the result is res alone. Otherwise match must also be true,
-            // so at least one active criterion has to hit.
+            bool ret = res && (match ? active : true);
+            // Check sets match when an OR criterion is enabled and active when one hits. With no
+            // OR criterion the result is res alone; otherwise at least one of them has to hit.
             return ret;
         }
 

@@ -49,6 +49,24 @@ public class FilterTests
     }
 
     [Theory]
+    [InlineData("ZS6VPT", true)]
+    [InlineData("JA1VPT", false)]
+    public void OrCriteriaNeedOneHit(string dx, bool expected)
+    {
+        ShippedData.Load();
+        Filter filter = new Filter("DX or AF", 0, 0);
+        filter.DX.IsEnabled = true;
+        filter.DX.IsAnd = false;
+        filter.DX.Params = "VK2GR";
+        filter.Cont.IsEnabled = true;
+        filter.Cont.IsAnd = false;
+        filter.Cont.Params = "AF";
+        Spot spot = new Spot("DX de K9VPT-#: 14025.0 " + dx + " CW 12 dB 25 WPM CQ 1234Z");
+
+        Assert.Equal(expected, filter.IsMatch(spot));
+    }
+
+    [Theory]
     [InlineData(475.0, "kHz")]
     [InlineData(1810.0, "160m")]
     [InlineData(3799.9, "80m")]

@@ -110,7 +110,7 @@ namespace ViewProp
                                     // of this response.
                                     float freqFloat = (float)Convert.ToDouble(frequency, CultureInfo.InvariantCulture);
                                     freqFloat /= 1000.0f;
-                                    Spot spot = new Spot(receiver_callsign, freqFloat.ToString(), sender_callsign);
+                                    Spot spot = new Spot(receiver_callsign, freqFloat.ToString(CultureInfo.InvariantCulture), sender_callsign);
 
                                     //ignore LF spots because the data are not trusted
                                     if (spot.Freq < 100.0f)

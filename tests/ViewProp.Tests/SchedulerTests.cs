@@ -1,3 +1,7 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using Xunit;
 using ViewProp;
 
@@ -22,5 +26,22 @@ public class SchedulerTests
         Assert.Equal(ActionType.Spot, flushed.Action);
         Assert.Equal("c", Assert.Single(flushed.RequestInfoList).Line);
         Assert.Null(queue.Dequeue(0));
+    }
+
+    // Mono writes event log entries as files when MONO_EVENTLOG_TYPE names a local folder.
+    [Fact]
+    public void EventWritesACodeOncePerWindow()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + folder);
+
+        Log.Event("first", EventLogEntryType.Error, LogCode.EnqueueError);
+        Log.Event("repeat", EventLogEntryType.Error, LogCode.EnqueueError);
+        Log.Event("other", EventLogEntryType.Error, LogCode.ConsumerThreadException);
+
+        string written = string.Join("\n", Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(File.ReadAllText));
+        Assert.Contains("first", written);
+        Assert.DoesNotContain("repeat", written);
+        Assert.Contains("other", written);
     }
 }

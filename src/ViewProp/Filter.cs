@@ -507,16 +507,16 @@ namespace ViewProp
             // only do something if filtering is enabled and the tokens have been compiled
             if (IsEnabled && ParamList != null)
             {
-                // Only an incoming value ending in "+" is checked against the plus tokens, after
-                // its "+" signs are removed. Any other value needs an exact, case-sensitive entry
-                // in ParamList.
+                // A plus token matches any value that starts with it, after the value's "+" signs
+                // are removed. Otherwise a value ending in "+" needs a lone "+", and any other value
+                // an exact, case-sensitive entry in ParamList.
                 bool ep = incoming.EndsWith("+");
                 string k = incoming.Replace("+", string.Empty);
 
                 if (ep)
-                    res = HasPlus || PlusList.Contains(k);
+                    res = HasPlus || PlusList.Any(p => k.StartsWith(p, StringComparison.Ordinal));
                 else
-                    res = ParamList.Contains(incoming);
+                    res = ParamList.Contains(incoming) || PlusList.Any(p => k.StartsWith(p, StringComparison.Ordinal));
             }
 
             // A disabled criterion always returns false here.

@@ -67,6 +67,23 @@ public class FilterTests
     }
 
     [Theory]
+    [InlineData("K+", "CW", "K1VPT", true)]
+    [InlineData("K+", "CW", "DL7VPT", false)]
+    [InlineData("DL7VPT", "C+", "DL7VPT", true)]
+    public void PlusTokensMatchByPrefix(string dxParams, string typeParams, string dx, bool expected)
+    {
+        ShippedData.Load();
+        Filter filter = new Filter("Plus", 0, 0);
+        filter.DX.IsEnabled = true;
+        filter.DX.Params = dxParams;
+        filter.Types.IsEnabled = true;
+        filter.Types.Params = typeParams;
+        Spot spot = new Spot("DX de K9VPT-#: 14025.0 " + dx + " CW 12 dB 25 WPM CQ 1234Z");
+
+        Assert.Equal(expected, filter.IsMatch(spot));
+    }
+
+    [Theory]
     [InlineData(475.0, "kHz")]
     [InlineData(1810.0, "160m")]
     [InlineData(3799.9, "80m")]

@@ -278,7 +278,8 @@ namespace ViewProp
 			// portions match.
 			int ms = (int)(Interlocked.Increment(ref Millisecond) % 1000);
 			// The spot's HHMM keeps today's date plus the capture second and counter millisecond
-			// so sorting by UTC stays distinct; the date is not rolled back across midnight.
+			// so sorting by UTC stays distinct; a time more than 12 hours ahead of the clock was
+			// stamped before midnight, so it takes yesterday's date.
 			if (!string.IsNullOrEmpty(Time)
 				&& Time.Length >= 4)
 			{
@@ -293,6 +294,8 @@ namespace ViewProp
 					{
 						UTC = new DateTime(nLCT.Year, nLCT.Month,
 							 nLCT.Day, t.Hour, t.Minute, nLCT.Second, ms, DateTimeKind.Utc);
+						if (UTC - nLCT > TimeSpan.FromHours(12))
+							UTC = UTC.AddDays(-1);
 					}
 				}
 				else

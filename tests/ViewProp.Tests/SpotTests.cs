@@ -106,6 +106,17 @@ public class SpotTests
         Assert.Equal(new object[] { type, (short)dB, (short)wpm, machine }, new object[] { spot.Type, spot.dB, spot.WPM, spot.IsMachine });
     }
 
+    [Fact]
+    public void TimeAheadOfTheClockIsYesterdays()
+    {
+        ShippedData.Load();
+        DateTime now = DateTime.UtcNow;
+
+        Spot spot = new Spot("DX de K9VPT-#: 14025.0 DL7VPT CW 12 dB 25 WPM CQ " + now.AddHours(13).ToString("HHmm") + "Z");
+
+        Assert.InRange(spot.UTC, now.AddHours(-12), now.AddMinutes(1));
+    }
+
     [Theory]
     [InlineData("DL7VPT", "DL", 14, 28)]
     [InlineData("VE3VPT", "VE", 4, 4)]

@@ -163,8 +163,14 @@ namespace ViewProp
             finally
             {
                 // Always re-arms the accept, even after an error, so the listener keeps taking
-                // clients; once the listener is disposed this call throws.
-                listener.BeginAccept(new AsyncCallback(AcceptCallback), listener);
+                // clients; once the listener is disposed this call throws, and accepting ends.
+                try
+                {
+                    listener.BeginAccept(new AsyncCallback(AcceptCallback), listener);
+                }
+                catch (ObjectDisposedException)
+                {
+                }
             }
         }
 

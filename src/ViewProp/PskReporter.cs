@@ -175,18 +175,6 @@ namespace ViewProp
                             }
                         }
                     }
-
-                    // Subtracts the fetch time from the configured interval so polls start at a
-                    // steady rate, but never sleeps less than 45 s between polls.
-                    TimeSpan fetchTime = DateTime.UtcNow - startTime;
-                    TimeSpan interval = TimeSpan.FromSeconds(Properties.Settings.Default.PskReporterInterval) - fetchTime;
-                    int sleepTime = (int)interval.TotalMilliseconds;
-                    if (sleepTime < 45000)
-                    {
-                        sleepTime = 45000;
-                    }
-                    Thread.Sleep(sleepTime);
-
                 }
                 catch (System.Net.Sockets.SocketException exception)
                 {
@@ -209,6 +197,17 @@ namespace ViewProp
                         Model.Main.AddDebug(DateTime.UtcNow.ToString() + ": PSK Reporter exception: " + exception.Message + "\n" + exception.StackTrace);
                     }));
                 }
+
+                // Subtracts the fetch time from the configured interval so polls start at a
+                // steady rate, but never sleeps less than 45 s between polls, failed ones too.
+                TimeSpan fetchTime = DateTime.UtcNow - startTime;
+                TimeSpan interval = TimeSpan.FromSeconds(Properties.Settings.Default.PskReporterInterval) - fetchTime;
+                int sleepTime = (int)interval.TotalMilliseconds;
+                if (sleepTime < 45000)
+                {
+                    sleepTime = 45000;
+                }
+                Thread.Sleep(sleepTime);
             }
         }
 

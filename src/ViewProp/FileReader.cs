@@ -176,7 +176,7 @@ namespace ViewProp
                                                 // A time that does not match the exact pattern drops
                                                 // the line before it is queued, so malformed rows
                                                 // never reach the import worker.
-                                                bool gotTime = DateTime.TryParseExact(items[10], "yyyy-MM-dd HH:mm:ss", null, DateTimeStyles.None, out utc);
+                                                bool gotTime = DateTime.TryParseExact(items[10], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out utc);
 
                                                 if (gotTime)
                                                     spot.UTC = utc;
@@ -251,7 +251,7 @@ namespace ViewProp
                                                     // Cabrillo times are four digits with no colon, for
                                                     // example "2014-05-03 1234"; ParseExact throws on
                                                     // anything else and the catch below drops the line.
-                                                    spot.UTC = DateTime.ParseExact(items[3] + " " + items[4], "yyyy-MM-dd HHmm", null);
+                                                    spot.UTC = DateTime.ParseExact(items[3] + " " + items[4], "yyyy-MM-dd HHmm", CultureInfo.InvariantCulture);
                                                     timeProcessed = spot.UTC;
 
                                                     // Contest logs carry no signal strength or speed, so

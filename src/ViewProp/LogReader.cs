@@ -279,7 +279,7 @@ namespace ViewProp
                     }
 
                     // Matches on whole kilohertz, for example 14025.7 and 14025.1 both give 14025.
-                    int khz = (int)(spot.Freq / 1000.0);
+                    int khz = (int)spot.Freq;
                     SpotMini bestSpot = null;
 
                     for (SpotMini spotMini = qsoLog.Current; spotMini != null; spotMini = spotMini.Next)
@@ -289,7 +289,7 @@ namespace ViewProp
                       // Stops the search at entries 600 or more seconds after the spot.
                       if (ts < tsMaxClock)
                       {
-                        int spotKHz = (int)(spotMini.Freq / 1000.0);
+                        int spotKHz = (int)spotMini.Freq;
 
                         if (spotKHz == khz)
                         {

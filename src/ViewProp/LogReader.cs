@@ -76,12 +76,12 @@ namespace ViewProp
 
 
       // Despite its name, this stream is the input spot file; inputFile below is the annotated
-      // output.
-      using (FileStream outputFile = new FileStream("C:\\Users\\Observer\\Desktop\\cqww-cw-rbn-2012.csv", FileMode.Open, FileAccess.Read, FileShare.Read))
+      // output. Both are in the chosen folder, beside the logs.
+      using (FileStream outputFile = new FileStream(Path.Combine(FolderName, "cqww-cw-rbn-2012.csv"), FileMode.Open, FileAccess.Read, FileShare.Read))
       {
         double fileLength = outputFile.Length;
 
-        using (FileStream inputFile = new FileStream("C:\\Users\\Observer\\Desktop\\cqww-cw-rbn-2012-annot.csv", FileMode.Create, FileAccess.Write, FileShare.Read))
+        using (FileStream inputFile = new FileStream(Path.Combine(FolderName, "cqww-cw-rbn-2012-annot.csv"), FileMode.Create, FileAccess.Write, FileShare.Read))
         {
           bool first = true;
 

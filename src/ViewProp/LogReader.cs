@@ -125,7 +125,7 @@ namespace ViewProp
 
                   DateTime date;
 
-                  bool isOk = DateTime.TryParseExact(splits[10], "yyyy-MM-dd HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out date);
+                  bool isOk = DateTime.TryParseExact(splits[10], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out date);
 
                   if (isOk)
                   {
@@ -198,7 +198,7 @@ namespace ViewProp
                                   logSpot.DX = splitsQso[8];
 
                                   logSpot.Freq = (float)Convert.ToDouble(freq, CultureInfo.InvariantCulture);
-                                  logSpot.UTC = DateTime.ParseExact(splitsQso[3] + " " + splitsQso[4], "yyyy-MM-dd HHmm", null);
+                                  logSpot.UTC = DateTime.ParseExact(splitsQso[3] + " " + splitsQso[4], "yyyy-MM-dd HHmm", CultureInfo.InvariantCulture);
 
                                   // update our estimate of where we are
 

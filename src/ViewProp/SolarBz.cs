@@ -55,7 +55,7 @@ namespace ViewProp
 
                     // The format has no trailing Z, so a time tag that ends in Z fails to parse
                     // and only gets a debug message instead of a point.
-                    var res = DateTime.TryParseExact(bzItem.time_tag, "yyyy-MM-ddTHH:mm:ss", null, DateTimeStyles.None, out bzDate);
+                    var res = DateTime.TryParseExact(bzItem.time_tag, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out bzDate);
 
                     if (res)
                     {

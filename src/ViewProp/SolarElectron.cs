@@ -65,7 +65,7 @@ namespace ViewProp
                     {
                         DateTime flareDate;
 
-                        var res = DateTime.TryParseExact(electronItem.time_tag, "yyyy-MM-ddTHH:mm:ssZ", null, DateTimeStyles.None, out flareDate);
+                        var res = DateTime.TryParseExact(electronItem.time_tag, "yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture, DateTimeStyles.None, out flareDate);
 
                         if (res)
                         {

@@ -76,7 +76,7 @@ namespace ViewProp
                 {
                     DateTime fluxDate;
 
-                    var res = DateTime.TryParseExact(fluxItem.time_tag, "yyyy-MM-ddTHH:mm:ss", null, DateTimeStyles.None, out fluxDate);
+                    var res = DateTime.TryParseExact(fluxItem.time_tag, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out fluxDate);
 
                     if (res)
                     {

@@ -51,7 +51,7 @@ namespace ViewProp
                     {
                         DateTime flareDate;
 
-                        var res = DateTime.TryParseExact(protonItem.time_tag, "yyyy-MM-ddTHH:mm:ssZ", null, DateTimeStyles.None, out flareDate);
+                        var res = DateTime.TryParseExact(protonItem.time_tag, "yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture, DateTimeStyles.None, out flareDate);
 
                         if (res)
                         {

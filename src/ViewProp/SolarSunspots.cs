@@ -80,7 +80,7 @@ namespace ViewProp
 
             DateTime date;
 
-            var res = DateTime.TryParseExact(dateField, "yyyy-MM-ddTHH:mm:ss", null, DateTimeStyles.None, out date);
+            var res = DateTime.TryParseExact(dateField, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
 
             if (res)
             {

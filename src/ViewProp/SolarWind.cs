@@ -56,7 +56,7 @@ namespace ViewProp
             if (item[0].StartsWith("2", StringComparison.InvariantCulture)) // we start with only the year
             {
               DateTime date;
-              if (DateTime.TryParseExact(item[0], "yyyy-MM-dd HH:mm:ss.FFF", null, System.Globalization.DateTimeStyles.None, out date))
+              if (DateTime.TryParseExact(item[0], "yyyy-MM-dd HH:mm:ss.FFF", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out date))
               {
                 // Only the last seven days are kept, matching the span the sparkline shows.
                 if (date > earliest)

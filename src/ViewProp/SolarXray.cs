@@ -104,7 +104,7 @@ namespace ViewProp
           {
             DateTime date;
 
-            bool isOk = DateTime.TryParseExact(xrayItem.time_tag, "yyyy-MM-ddTHH:mm:ssZ", null, System.Globalization.DateTimeStyles.None, out date);
+            bool isOk = DateTime.TryParseExact(xrayItem.time_tag, "yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out date);
             // The trailing Z is matched as a literal, so the parsed value is not marked UTC; the
             // result depends on local time settings.
             date = date.ToUniversalTime();

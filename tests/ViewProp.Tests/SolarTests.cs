@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -20,9 +21,13 @@ public class SolarTests
         return list.Cast<SortedLinkedListNode<DateTime, double>>().Select(n => n.Value).ToArray();
     }
 
-    [Fact]
-    public void WindKeepsSpeedsOfTheLastSevenDays()
+    [Theory]
+    [InlineData("")]
+    [InlineData("th-TH")]
+    public void WindKeepsSpeedsOfTheLastSevenDays(string culture)
     {
+        CultureInfo machine = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo(culture);
         Uri uri = TempFile("[[\"time_tag\",\"density\",\"speed\",\"temperature\"]," +
             "[\"2025-01-09 11:00:00.000\",\"2.1\",\"480.5\",\"90000\"]," +
             "[\"2025-01-09 10:00:00.000\",\"2.0\",\"410.0\",\"90000\"]," +
@@ -31,6 +36,7 @@ public class SolarTests
         SolarWind wind = new SolarWind(uri, null, null);
 
         wind.Process(Now, wind.DataUri);
+        CultureInfo.CurrentCulture = machine;
         File.Delete(uri.LocalPath);
 
         Assert.False(wind.HadError);

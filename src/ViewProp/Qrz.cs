@@ -125,7 +125,7 @@ namespace ViewProp
             // The password goes in the query string, so it is part of the request URL.
             string query = string.Format("https://xmldata.qrz.com/xml/current/?username={0}" + 
                                          ";password={1};agent=skim0.97",
-                                         Properties.Settings.Default.QrzUserName, Pass);
+                                         Uri.EscapeDataString(Properties.Settings.Default.QrzUserName), Uri.EscapeDataString(Pass));
             XmlNamespaceManager nsmgr;
             XmlDocument xml = Load(query, out nsmgr);
 

@@ -192,8 +192,8 @@ namespace ViewProp
             {
                 MainWindow.Model.Dispatcher.Invoke((Action)delegate
                 {
-                    // success is always false here, so this debug line is never written.
-                    if (success)
+                    // success is always false here, so this debug line is always written.
+                    if (!success)
                         MainWindow.Model.Main.AddDebug("Unable to connect to qrz.com (network problem?). Using cache-only mode.");
                 });
                 // Network connection problem.

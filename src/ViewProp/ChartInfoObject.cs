@@ -49,9 +49,10 @@ namespace ViewProp
                 return (c != null) ? c.DxColor : DxAtlas.EnumColor.clBlack;
             }
         }
-        public String GradientStartColor { get { return Colors.FromName(ColorName).GradientStartColor; } }
-        public String GradientStopColor { get { return Colors.FromName(ColorName).GradientStopColor; } }
-        public String ChartFontColor { get { return Colors.FromName(ColorName).ChartFontColor; } }
+        // A name missing from AllColors falls back to black here too.
+        public String GradientStartColor { get { return (Colors.FromName(ColorName) ?? Colors.AllColors[Color.Black.Name]).GradientStartColor; } }
+        public String GradientStopColor { get { return (Colors.FromName(ColorName) ?? Colors.AllColors[Color.Black.Name]).GradientStopColor; } }
+        public String ChartFontColor { get { return (Colors.FromName(ColorName) ?? Colors.AllColors[Color.Black.Name]).ChartFontColor; } }
     }
 
     /// <summary>

@@ -177,17 +177,17 @@ namespace ViewProp
 
         private void Animate_Checked(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.CheckBox c = sender as System.Windows.Forms.CheckBox;
+            System.Windows.Controls.CheckBox c = sender as System.Windows.Controls.CheckBox;
             if (c != null)
-                if (c.Checked)
+                if (c.IsChecked == true)
                     IsAnimate = true;
         }
 
         private void Animate_Unchecked(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.CheckBox c = sender as System.Windows.Forms.CheckBox;
+            System.Windows.Controls.CheckBox c = sender as System.Windows.Controls.CheckBox;
             if (c != null)
-                if (!c.Checked)
+                if (c.IsChecked == false)
                     IsAnimate = false;
         }
     }

@@ -105,9 +105,10 @@ namespace ViewProp
 
         /// <summary>
         /// Reads the format written by WriteString: a bool presence flag, then the length-prefixed
-        /// string only when the flag is true.
+        /// string only when the flag is true. Named apart from BinaryReader.ReadString, which a
+        /// call as reader.ReadString() would always reach instead.
         /// </summary>
-        public static string ReadString(this BinaryReader reader) {
+        public static string ReadNullableString(this BinaryReader reader) {
             bool hasValue = reader.ReadBoolean();
             if (hasValue)
                 return reader.ReadString();

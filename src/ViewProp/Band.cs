@@ -126,9 +126,12 @@ namespace ViewProp
         {
             // convert kHz to MHz
             int m = (int)freq/1000;
-            // All of 6m (50000 kHz and up) collapses to 51.
+            // All of 6m (50000 kHz and up) collapses to 51, and 10m's top (29000 to 29700 kHz)
+            // to 28.
             if (m >= 50)
                 m = 51;
+            else if (m == 29)
+                m = 28;
             Band band = null;
             foreach (Band b in Bands)
             {

@@ -76,7 +76,7 @@ namespace ViewProp
                 Root.Bands = null; // Needs initialization
                 Settings.Default.Version = "2013-06-09";
             }
-            else if (Settings.Default.Version == "2013-06-09") {
+            if (Settings.Default.Version == "2013-06-09") {
                 if (Settings.Default.TelnetPort == 23) {
                     Settings.Default.TelnetPort = 8001;
                 }

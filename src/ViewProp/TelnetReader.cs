@@ -110,9 +110,13 @@ namespace ViewProp
                                         // the dispatcher.
                                         if (WorkItemQueue.QueueCount > lowWaterMark && MainWindow.IsPaused) {
                                             MainWindow.IsPaused = false;
+                                            // Another reader or the Pause button may have
+                                            // released it already; the opacity records the lock.
                                             Model.Dispatcher.Invoke(new Action(() => {
-                                                System.Threading.Monitor.Exit(Consumer.PauseObj);
-                                                Model.Main.PauseButton.Opacity = 1.0;
+                                                if (Model.Main.PauseButton.Opacity == 0.5) {
+                                                    System.Threading.Monitor.Exit(Consumer.PauseObj);
+                                                    Model.Main.PauseButton.Opacity = 1.0;
+                                                }
                                             }));
                                         }
                                     }

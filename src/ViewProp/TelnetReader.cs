@@ -150,6 +150,11 @@ namespace ViewProp
                     }));
                 }
 
+                // Each attempt's connection is closed before the next one is opened.
+                if (client != null) {
+                    client.Close();
+                }
+
                 if (!ExitFlag) {
                     Model.Dispatcher.Invoke(new Action(() => {
                         Model.Main.AddDebug(DateTime.UtcNow.ToString() + ": " + this.HostName + " waiting 30 sec before reconnect....");

@@ -105,8 +105,8 @@ namespace ViewProp
             DateTime date;
 
             bool isOk = DateTime.TryParseExact(xrayItem.time_tag, "yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out date);
-            // The trailing Z is matched as a literal, so the parsed value is not marked UTC; the
-            // result depends on local time settings.
+            // The trailing Z marks the time as UTC, so it is parsed to local time; ToUniversalTime
+            // turns it back.
             date = date.ToUniversalTime();
 
             if (isOk)

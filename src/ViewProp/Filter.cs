@@ -512,11 +512,12 @@ namespace ViewProp
                 // an exact, case-sensitive entry in ParamList.
                 bool ep = incoming.EndsWith("+");
                 string k = incoming.Replace("+", string.Empty);
+                bool startsWithPlusToken = PlusList.Any(p => k.StartsWith(p, StringComparison.Ordinal));
 
                 if (ep)
-                    res = HasPlus || PlusList.Any(p => k.StartsWith(p, StringComparison.Ordinal));
+                    res = HasPlus || startsWithPlusToken;
                 else
-                    res = ParamList.Contains(incoming) || PlusList.Any(p => k.StartsWith(p, StringComparison.Ordinal));
+                    res = ParamList.Contains(incoming) || startsWithPlusToken;
             }
 
             // A disabled criterion always returns false here.

@@ -49,10 +49,12 @@ namespace ViewProp
                 return (c != null) ? c.DxColor : DxAtlas.EnumColor.clBlack;
             }
         }
+        public String GradientStartColor { get { return ChartColors.GradientStartColor; } }
+        public String GradientStopColor { get { return ChartColors.GradientStopColor; } }
+        public String ChartFontColor { get { return ChartColors.ChartFontColor; } }
+
         // A name missing from AllColors falls back to black here too.
-        public String GradientStartColor { get { return (Colors.FromName(ColorName) ?? Colors.AllColors[Color.Black.Name]).GradientStartColor; } }
-        public String GradientStopColor { get { return (Colors.FromName(ColorName) ?? Colors.AllColors[Color.Black.Name]).GradientStopColor; } }
-        public String ChartFontColor { get { return (Colors.FromName(ColorName) ?? Colors.AllColors[Color.Black.Name]).ChartFontColor; } }
+        Colors ChartColors { get { return Colors.FromName(ColorName) ?? Colors.AllColors[Color.Black.Name]; } }
     }
 
     /// <summary>
